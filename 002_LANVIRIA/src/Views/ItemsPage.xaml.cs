@@ -26,8 +26,9 @@ namespace LANVIRIA.Views
                 {
                     // With nothing selected, the first group is shown and becomes the title.
                     Rotinas.SelectedCanais = Rotinas.Canais.Where(a => a.Grupo == Rotinas.Grupos[0]).ToList();
-                    Title = Rotinas.Grupos[0];
+                    Rotinas.Title = Rotinas.Grupos[0];
                 }
+                Title = Rotinas.Title;
                 foreach (MinMidiaIptv canal in Rotinas.SelectedCanais)
                 {
                     // Only the first remaining entry for each channel is used, since ended entries
