@@ -54,7 +54,7 @@ namespace LANVIRIA.Tests
                 $"epg;1;{At(-65)};{At(-45)};Jornal da Manhã",
                 $"epg;1;{At(-45)};{At(15)};Jornal da Tarde",
                 $"epg;2;{At(-30)};{At(30)};Arena Esportiva",
-                $"epg;3;{At(-10)};{At(10)};Futebol",
+                $"epg;3;{At(-20)};{At(20)};Futebol",
             });
             _player = Player.Player.Start(file);
             _phone = Emulator.Start();

@@ -100,8 +100,8 @@ namespace Android
                 {
                     if (_queue.TryTake(out Action action, 100))
                         action();
-                    else if (Application.Current?.MainPage is Shell && Render() != _shown)
-                        Console.WriteLine(_shown = Render());
+                    else if (Application.Current?.MainPage is Shell && Render() is string screen && screen != _shown)
+                        Console.WriteLine(_shown = screen);
                 }
                 catch (Exception e)
                 {

@@ -20,7 +20,6 @@ namespace WatsonTcp
 
     public class MessageReceivedEventArgs : EventArgs
     {
-        public Connection Client { get; set; }
         public byte[] Data { get; set; }
     }
 
@@ -65,7 +64,7 @@ namespace WatsonTcp
                 {
                     byte[] data;
                     while ((data = ReadFrame()) != null)
-                        received(new MessageReceivedEventArgs { Client = this, Data = data });
+                        received(new MessageReceivedEventArgs { Data = data });
                 }
                 catch (Exception) { }
                 Close();
@@ -122,7 +121,7 @@ namespace WatsonTcp
         public void Connect()
         {
             TcpClient tcp = new TcpClient();
-            tcp.Connect(_ip, _port);
+            tcp.Connect(IPAddress.Parse(_ip), _port);
             _connection = new Connection(tcp);
             Events.Connected(this);
             _connection.Start(args => Events.Received(this, args), () => Events.Disconnected(this));
