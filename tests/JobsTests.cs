@@ -41,8 +41,11 @@ namespace LANVIRIA.Tests
             _phone.Dispose();
         }
 
-        /// <summary>Channel 1 has one programme ended and one with 15 of its 60 minutes left.</summary>
-        private void StartPlayerAndApp()
+        /// <summary>
+        /// Starts the player and the app and connects; channel 1 has one programme ended and one with
+        /// 15 of its 60 minutes left.
+        /// </summary>
+        private void StartConnected()
         {
             string At(int minutes) => DateTime.Now.AddMinutes(minutes).ToString("yyyy-MM-dd HH:mm:ss");
             string file = Path.GetTempFileName();
@@ -58,6 +61,8 @@ namespace LANVIRIA.Tests
             });
             _player = Player.Player.Start(file);
             _phone = Emulator.Start();
+            Connect();
+            WaitFor("tabs: Conexão [Grupos] Canais Favoritos\n");
         }
 
         private void Connect()
@@ -112,9 +117,7 @@ namespace LANVIRIA.Tests
         [Fact]
         public void Job3_ChannelsAndEpgAreReceivedAndTheGruposTabOpens()
         {
-            StartPlayerAndApp();
-            Connect();
-            WaitFor("tabs: Conexão [Grupos] Canais Favoritos\n");
+            StartConnected();
             Assert.Equal(new[] { "Notícias", "Esportes" }, Rotinas.Grupos);
             Assert.Equal(3, Rotinas.Canais.Count);
             Assert.Equal(4, Rotinas.Epg.Count);
@@ -125,8 +128,7 @@ namespace LANVIRIA.Tests
         [Fact]
         public void Job4_TappingAGroupOpensItsChannelsUnderItsTitle()
         {
-            StartPlayerAndApp();
-            Connect();
+            StartConnected();
             WaitFor("ListView lstGrupos:\n  0: Notícias\n  1: Esportes");
             _phone.Run("pick lstGrupos 1");
             WaitFor("title: Esportes\n");
@@ -137,9 +139,7 @@ namespace LANVIRIA.Tests
         [Fact]
         public void Job5_ChannelsShowTheProgrammeNowOnAndTheShareStillToRun()
         {
-            StartPlayerAndApp();
-            Connect();
-            WaitFor("[Grupos]");
+            StartConnected();
             _phone.Run("tap Canais");
             WaitFor("title: Notícias\n");
             Assert.Contains("0: Jornal 24h | Jornal da Tarde | 0.25", _phone.Screen);
@@ -149,9 +149,7 @@ namespace LANVIRIA.Tests
         [Fact]
         public void Job6_FindShowsTheChannelsWhoseTitleHoldsTheTextWhateverItsCase()
         {
-            StartPlayerAndApp();
-            Connect();
-            WaitFor("[Grupos]");
+            StartConnected();
             _phone.Run("pick lstGrupos 1");
             WaitFor("title: Esportes\n");
             _phone.Run("type txtfindCanal gOL");
@@ -167,9 +165,7 @@ namespace LANVIRIA.Tests
         [Fact]
         public void Job7_TappingAChannelSendsItToThePlayerAsAFile()
         {
-            StartPlayerAndApp();
-            Connect();
-            WaitFor("[Grupos]");
+            StartConnected();
             _phone.Run("tap Canais");
             WaitFor("0: Jornal 24h");
             _phone.Run("pick lstCanais 0");
@@ -180,9 +176,7 @@ namespace LANVIRIA.Tests
         [Fact]
         public void Job8_FavouritesShowOnlyFavoritosAndSendTheTappedOne()
         {
-            StartPlayerAndApp();
-            Connect();
-            WaitFor("[Grupos]");
+            StartConnected();
             _phone.Run("tap Favoritos");
             WaitFor("0: Jornal 24h | Jornal da Tarde | 0.25\n  1: Gol TV | Futebol | 0.5");
             Assert.DoesNotContain("Arena", _phone.Screen);
@@ -194,9 +188,7 @@ namespace LANVIRIA.Tests
         [Fact]
         public void Job9_WhenThePlayerGoesAwayOnlyConexaoStaysAndTheDataIsCleared()
         {
-            StartPlayerAndApp();
-            Connect();
-            WaitFor("[Grupos]");
+            StartConnected();
             _player.Dispose();
             _player = null;
             WaitFor("Label lblstatus: Fail to Connect");
