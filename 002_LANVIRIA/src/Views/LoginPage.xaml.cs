@@ -51,7 +51,7 @@ namespace LANVIRIA.Views
             {
                 loading.IsRunning = false;
                 
-                if (!ClientTCP.client.Connected)
+                if (ClientTCP.client == null || !ClientTCP.client.Connected)
                 {
                     btnConnect.IsEnabled = true;
                 }
@@ -94,7 +94,7 @@ namespace LANVIRIA.Views
             }
             catch (Exception e)
             {
-                DisplayAlert("Error", e.Message, "OK");
+                Device.BeginInvokeOnMainThread(() => DisplayAlert("Error", e.Message, "OK"));
             }
         }
 
@@ -103,8 +103,8 @@ namespace LANVIRIA.Views
             Device.BeginInvokeOnMainThread(() =>
             {
                 lblstatus.Text = "Connected! Await Info Response";
+                btnConnect.IsEnabled = false;
             });
-            btnConnect.IsEnabled = false;
 
         }
 
@@ -153,7 +153,7 @@ namespace LANVIRIA.Views
             }
             catch (Exception e)
             {
-                DisplayAlert("Error", e.Message, "OK");
+                Device.BeginInvokeOnMainThread(() => DisplayAlert("Error", e.Message, "OK"));
             }
             finally
             {
