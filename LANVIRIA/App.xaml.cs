@@ -10,7 +10,6 @@ namespace LANVIRIA
         {
             InitializeComponent();
 
-            var Theme = Application.Current.RequestedTheme;
             // Dark theme is forced whatever the device setting is.
             Application.Current.UserAppTheme = OSAppTheme.Dark;
             // Kept in Rotinas so other code reaches this same shell instance.

@@ -5,7 +5,6 @@ namespace LANVIRIA {
         
         public AppShell() {
             this.InitializeComponent();
-            global::Xamarin.Forms.OSAppTheme _ = global::Xamarin.Forms.Application.Current.RequestedTheme;
             // Overrides the system theme, so the app stays dark.
             global::Xamarin.Forms.Application.Current.UserAppTheme = global::Xamarin.Forms.OSAppTheme.Dark;
         }
