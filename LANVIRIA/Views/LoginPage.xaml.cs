@@ -165,7 +165,7 @@ namespace LANVIRIA.Views
             }
         }
 
-        private void DownloadLogo(string url, string patch)
+        private void DownloadLogo(string url, string path)
         {
             try
             {
@@ -174,14 +174,14 @@ namespace LANVIRIA.Views
                     lblstatus.Text = "Download Image Logo";
                 });
                 System.Net.WebClient _webClient = new System.Net.WebClient();
-                _webClient.DownloadFileAsync(new Uri(url), patch);
+                _webClient.DownloadFileAsync(new Uri(url), path);
             }
             catch (Exception)
             {
             }
         }
 
-        public string getDownloadPatch(string fileName)
+        public string getDownloadPath(string fileName)
         {
             string path = System.Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments);
 
